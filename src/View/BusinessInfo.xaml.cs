@@ -183,7 +183,7 @@ namespace TorbeRo.View
                         contact_person = (ContName.Text.Trim()).ToString(),
                         contact_phones = (ContPhNo.Text.Trim()).ToString(),
                         contact_email = string.IsNullOrEmpty(ContEmail.Text) ? " " : (ContEmail.Text.Trim()).ToString(),
-                        user_platform = Device.RuntimePlatform == Device.iOS ? "iOS" : Device.RuntimePlatform == Device.Android ? "Android" : Device.RuntimePlatform == Device.WinPhone ? "WinPhone" : "UWP"
+                        user_platform = Device.RuntimePlatform == Device.iOS ? "iOS" : Device.RuntimePlatform == Device.Android ? "Android" : Device.RuntimePlatform == "WinPhone" ? "WinPhone" : "UWP"
                     };
                     newInfo.postalcode = " ";
                     BusinessInfoRepository newRepo = new BusinessInfoRepository();

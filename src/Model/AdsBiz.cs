@@ -1,0 +1,28 @@
+namespace TorbeRo.Model
+{
+    /// <summary>
+    /// A changed business from the ads sync. PackageInfo is the text of its extras, a JSON array
+    /// of objects each carrying its code (A002 photos, A005 hours...).
+    /// </summary>
+    public class AdsBiz
+    {
+        public int Advertisement_ID { get; set; }
+        public string Name { get; set; }
+        public string Name_Myanmar { get; set; }
+        public string Name_Myanmar3 { get; set; }
+        public string Address { get; set; }
+        public string Township_ID { get; set; }
+        public string Township { get; set; }
+        public int Point { get; set; }
+        public string Website { get; set; }
+        public string Logo { get; set; }
+        public string Phones { get; set; }
+        public string Emails { get; set; }
+        public string PackageInfo { get; set; }
+    }
+
+    public class BizCount
+    {
+        public int TotalCount { get; set; }
+    }
+}

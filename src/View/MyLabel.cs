@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace TorbeRo.View
+{
+    /// <summary>
+    /// The Label of the list rows; a platform renderer can draw it with the Myanmar font.
+    /// </summary>
+    public class MyLabel : Label
+    {
+    }
+}
