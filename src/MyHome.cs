@@ -34,6 +34,8 @@ namespace TorbeRo
             // Not awaited: it is async void, so the constructor finishes before the version check
             // returns, and any exception it throws is not caught here.
             CheckVersion();
+            // The ads sync runs beside it, in the same way.
+            CheckUpdatedAds();
 
             // catEntry, tspEntry and divEntry are Labels, which raise no Focused event, so a tap
             // gesture opens the matching list page instead.

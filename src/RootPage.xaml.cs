@@ -16,7 +16,7 @@ namespace TorbeRo
 
             Title = "မြန်မာပြည် စီးပွားရေး လမ်းညွှန်";
             // This replaces the NavigationPage declared as Detail in the XAML.
-            var page = new HomePage();
+            var page = new NavigationPage(new MyHome());
             Detail = page;
         }
 
