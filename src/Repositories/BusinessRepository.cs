@@ -461,16 +461,15 @@ namespace TorbeRo.Repositories
             return Enumerable.Empty<BusinessApiDTO>();
         }
         /// <summary>
-        /// Values are put into the query string without URL encoding, so a name with &amp; or #
-        /// would split or cut off the query. An empty value or "0" for category, township or region
-        /// leaves that filter blank.
+        /// The name is URL-encoded, so a name with &amp; or # stays one value. An empty value or "0"
+        /// for category, township or region leaves that filter blank.
         /// </summary>
         public async Task<IEnumerable<BusinessApiDTO>> GetBusinessFromNewAPI(List<BusinessApiDTO> selectResult, string catID, string tspID, string bizName, string divID, int skipCount, int takeCount)
         {
             try
             {
                 var json = await CreateHttpClient().GetStringAsync(string.Format(NewUrl,
-                                                                                string.IsNullOrEmpty(bizName) ? "" : bizName,
+                                                                                string.IsNullOrEmpty(bizName) ? "" : Uri.EscapeDataString(bizName),
                                                                                 string.IsNullOrEmpty(catID) ? "" : catID == "0" ? "" : catID,
                                                                                 string.IsNullOrEmpty(tspID) ? "" : tspID == "0" ? "" : tspID,
                                                                                 string.IsNullOrEmpty(divID) ? "" : divID == "0" ? "" : divID,

@@ -464,11 +464,9 @@ namespace TorbeRo.View
                 //date set
                 if (ohList.Count() > 1)
                 {
-                    // DayOfWeek counts Sunday as 0, so the index is one less than that value:
-                    // Monday gives 0 and Sunday gives -1, which leaves the picker with no
-                    // selection. It also assumes the picker rows are in Monday-first order with
-                    // one row per day.
-                    myPicker.SelectedIndex = ((int)DateTime.Now.DayOfWeek) - 1;
+                    // DayOfWeek counts Sunday as 0, and the picker rows are Monday first, so
+                    // Monday gives 0 and Sunday 6. It assumes one row per day.
+                    myPicker.SelectedIndex = ((int)DateTime.Now.DayOfWeek + 6) % 7;
                     slOpeningHour.Children.Add(myPicker);
                 }
 

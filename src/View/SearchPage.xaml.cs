@@ -44,13 +44,15 @@ namespace TorbeRo.View
                 this.Title = catName;
             }
 
-            // BindSearchList is async void and is not awaited, so the constructor goes on while
-            // the first page is still being fetched and rows are added later.
-            this.BindSearchList();
             // The page binds to the same collection that later pages are appended to, so new rows
             // appear without rebinding.
             BindingContext = lstBusiness;
             InitializeComponent();
+            // BindSearchList is async void and is not awaited, so the constructor goes on while
+            // the first page is still being fetched and rows are added later. It runs after
+            // InitializeComponent because an empty result (offline) comes back at once and shows
+            // lblMsg.
+            this.BindSearchList();
 
             // Reaching the last row triggers the next page, but only when no page is loading and
             // at least one row is present, so an empty result never starts paging.
