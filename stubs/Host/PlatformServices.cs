@@ -70,7 +70,28 @@ namespace TorbeRo.Host
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException("images are not loaded without a screen");
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no image cache without a screen");
+        // Forms keeps its image cache here.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FileStore(Path.Combine(Path.GetTempPath(), "TorbeRo.Host"));
+    }
+
+    public class FileStore : IIsolatedStorageFile
+    {
+        readonly string root;
+
+        public FileStore(string root) => this.root = Directory.CreateDirectory(root).FullName;
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Path.Combine(root, path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Path.Combine(root, path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Path.Combine(root, path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(root, path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access, share));
     }
 
     public class ScreenInfo : DeviceInfo
