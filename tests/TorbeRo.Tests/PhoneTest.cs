@@ -37,10 +37,12 @@ namespace TorbeRo.Tests
     public abstract class PhoneTest : IDisposable
     {
         protected App App;
+        protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "TorbeRo.Tests", Guid.NewGuid().ToString("N"));
 
         protected PhoneTest()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "TorbeRo.Tests", Guid.NewGuid().ToString("N")));
+            // The app's local data folder, and so its database, is new for each test.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
             Phone.Init(Services.Address);
             CrossConnectivity.Current.IsConnected = true;
             CrossPermissions.Current.Reset();
