@@ -13,4 +13,4 @@ PrintTop();
 while (Console.ReadLine() != null)
     PrintTop();
 
-void PrintTop() => Console.WriteLine(string.Join(Environment.NewLine, MainThread.Invoke(() => Screen.Texts(Screen.Top(app))).Result));
+void PrintTop() => Console.WriteLine(MainThread.Invoke(() => string.Join(Environment.NewLine, Screen.Texts(Screen.Top(app)))).Result);
