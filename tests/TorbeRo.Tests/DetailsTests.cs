@@ -68,7 +68,7 @@ namespace TorbeRo.Tests
         [Fact]
         public Task A_tab_without_data_is_removed() => OnPhone(async () =>
         {
-            var page = await OpenDetails("AirTicket", 2, "Royal Air Ticketing");
+            var page = await OpenDetails("AirTicket", 2, "Nilar's Air Ticketing");
             Assert.Equal(new[] { "Profile" }, Tabs(page).Children.Select(t => t.Title));
         });
 

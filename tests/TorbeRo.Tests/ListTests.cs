@@ -49,14 +49,16 @@ namespace TorbeRo.Tests
             await Rows(page, "businessList", 20);
         });
 
-        [Fact]
-        public Task A_name_with_an_ampersand_is_searched_whole() => OnPhone(async () =>
+        [Theory]
+        [InlineData("& Tours", "Sky Wings Travel & Tours")]
+        [InlineData("nilar’s", "Nilar's Air Ticketing")]
+        public Task A_name_with_an_ampersand_or_an_apostrophe_is_searched_whole(string search, string found) => OnPhone(async () =>
         {
             var page = await OpenTile("AirTicket");
             var list = await Rows(page, "businessList", 2);
 
-            SearchFor(page, "& Tours");
-            await Until(() => list.TemplatedItems.Count == 1 && Name(list, 0) == "Sky Wings Travel & Tours");
+            SearchFor(page, search);
+            await Until(() => list.TemplatedItems.Count == 1 && Name(list, 0) == found);
         });
 
         [Fact]
