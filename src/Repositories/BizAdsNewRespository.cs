@@ -122,12 +122,21 @@ namespace TorbeRo.Repositories
                         {
                             //Get Business Counting from Online by used parameter (from, to Date)
                             totalCount = await GetAdsCountByDate();
+                            // A failed count or page stops the walk, so the next run starts again
+                            // from the last window saved.
+                            if (totalCount < 0)
+                            {
+                                return 0;
+                            }
                             if (totalCount > 0)
                             {
                                 //Get Business From Online 
                                 while (curCount < totalCount)
                                 {
-                                    await GetAdsBusinessFromAPI(curFromDate, curToDate, curCount, adsCount);
+                                    if (await GetAdsBusinessFromAPI(curFromDate, curToDate, curCount, adsCount) < 0)
+                                    {
+                                        return 0;
+                                    }
 
                                     //Save current syncing table and records in database
                                     lud.TotalCount = totalCount;
@@ -184,13 +193,14 @@ namespace TorbeRo.Repositories
                 foreach (BizCount bc in postsJson)
                 {
                     // Only the first count entry is used; an empty array gives 0, so the window
-                    // counts as having no records.
+                    // counts as having no records. A failed request gives -1.
                     return bc.TotalCount;
                 }
             }
             catch (Exception ex)
             {
                 StatusMessage = string.Format("Failed to retrieve data. {0}", ex.Message);
+                return -1;
             }
             return 0;
         }
@@ -318,11 +328,16 @@ namespace TorbeRo.Repositories
                         return count;
                     }
                 }
+                else
+                {
+                    // Offline the page is not fetched: -1, as for a failed fetch below.
+                    return -1;
+                }
             }
             catch (Exception ex)
             {
                 StatusMessage = string.Format("Failed to retrieve data. {0}", ex.Message);
-                return 0;
+                return -1;
             }
             return 0;
         }
@@ -394,6 +409,10 @@ namespace TorbeRo.Repositories
                         {
                             //Get Business Category Counting from Online by used parameter (from, to Date)
                             totalCount = await GetAdsBizCatCountByDate();
+                            if (totalCount < 0)
+                            {
+                                return 0;
+                            }
                             if (totalCount > 0)
                             {
                                 //Get Business Category From Online 
@@ -401,7 +420,10 @@ namespace TorbeRo.Repositories
                                 {
                                     // Category pages use adsCount (500) too, and follow the same
                                     // paging and progress rules as the business loop above.
-                                    await GetAdsBizCatFromAPI(curFromDate, curToDate, curCount, adsCount);
+                                    if (await GetAdsBizCatFromAPI(curFromDate, curToDate, curCount, adsCount) < 0)
+                                    {
+                                        return 0;
+                                    }
 
                                     //Save current syncing table and records in database
                                     lud.TotalCount = totalCount;
@@ -455,6 +477,7 @@ namespace TorbeRo.Repositories
             catch (Exception ex)
             {
                 StatusMessage = string.Format("Failed to retrieve data. {0}", ex.Message);
+                return -1;
             }
             return 0;
         }
@@ -489,7 +512,7 @@ namespace TorbeRo.Repositories
                     }
                 }
 
-                // Always returns 0, so callers cannot tell whether any rows were saved.
+                // 0 once the page is saved; -1 when it could not be fetched.
                 return 0;
 
             }
@@ -498,7 +521,7 @@ namespace TorbeRo.Repositories
                 StatusMessage = string.Format("Failed to retrieve data. {0}", ex.Message);
             }
 
-            return 0;
+            return -1;
         }
         /// <summary>
         /// Upserts by BizCat_ID, the same way SaveItemAsync does for businesses.

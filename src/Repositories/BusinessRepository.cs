@@ -60,8 +60,7 @@ namespace TorbeRo.Repositories
         }
         /// <summary>
         /// Appends the service results to selectResult and returns that same list, so local rows
-        /// come before remote ones. On failure the local rows are dropped and an empty sequence
-        /// comes back.
+        /// come before remote ones. On failure the local rows come back alone.
         /// </summary>
         public async Task<IEnumerable<BusinessesDTO>> GetBusinessFromAPI(List<BusinessesDTO> selectResult, int catID, string tspID, string bizName, int inCludeAds, int skipCount, int takeCount)
         {
@@ -72,7 +71,7 @@ namespace TorbeRo.Repositories
                 var json = await CreateHttpClient().GetStringAsync(string.Format(Url,
                                                                                 catID.Equals(0) ? " " : catID.ToString(),
                                                                                 string.IsNullOrEmpty(tspID) ? " " : tspID,
-                                                                                string.IsNullOrEmpty(bizName) ? " " : bizName,
+                                                                                string.IsNullOrEmpty(bizName) ? " " : Uri.EscapeDataString(bizName),
                                                                                 inCludeAds.ToString(),
                                                                                 skipCount.ToString(),
                                                                                 takeCount.ToString()
@@ -94,7 +93,7 @@ namespace TorbeRo.Repositories
                 // through StatusMessage.
                 StatusMessage = string.Format("Failed to retrieve data. {0}", e.Message);
             }
-            return Enumerable.Empty<BusinessesDTO>();
+            return selectResult;
 
         }
         /// <summary>
@@ -106,11 +105,12 @@ namespace TorbeRo.Repositories
             try
             {
                 //Query Data from Local SQL Lite Server
-                List<BusinessesDTO> busList = (await conn.QueryAsync<BusinessesDTO>("SELECT B.Business_ID, B.Name, B.Address, B.Logo, B.Phones, B.Points, T.Name || ', ' || D.Name as Township " +
+                List<BusinessesDTO> localList = await conn.QueryAsync<BusinessesDTO>("SELECT B.Business_ID, B.Name, B.Address, B.Logo, B.Phones, B.Points, T.Name || ', ' || D.Name as Township " +
                                           " FROM Businesses B " +
                                           " INNER JOIN Townships T ON B.Township_ID = T.Township_ID " +
                                           " INNER JOIN Divisions D on T.Division_ID = D.Division_ID " +
-                                          " INNER JOIN BusinessCategory BC ON B.Business_ID = BC.Business_ID AND BC.Category_ID = " + categoryID + " ORDER BY B.Points DESC , B.Code_Order ASC ")).Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
+                                          " INNER JOIN BusinessCategory BC ON B.Business_ID = BC.Business_ID AND BC.Category_ID = " + categoryID + " ORDER BY B.Points DESC , B.Code_Order ASC ");
+                List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
                 if (busList.ToList().Count < itemCountPerPage)
@@ -124,13 +124,13 @@ namespace TorbeRo.Repositories
                     //Getting Remaining Items
                     int remainingItems = itemCountPerPage - busList.ToList().Count;
 
-                    // The skip sent to the service is the local page's offset, not the number of
-                    // local rows already shown. With 5 local rows on page 0, it asks for 15 rows
-                    // starting at 0.
+                    // The service's rows follow all the local ones, so the skip sent to it is the
+                    // page's offset less the local rows. With 5 local rows, page 0 asks for 15
+                    // rows starting at 0, and page 1 for 20 starting at 15.
                     if (CrossConnectivity.Current.IsConnected)
                     {
                         //Query from API , when mobile connected internet
-                       return await GetBusinessFromAPI(busList, categoryID, "", "", 0, (itemCountPerPage * pageCount), remainingItems);
+                       return await GetBusinessFromAPI(busList, categoryID, "", "", 0, Math.Max(0, itemCountPerPage * pageCount - localList.Count), remainingItems);
                     }
                 }
 
@@ -177,11 +177,12 @@ namespace TorbeRo.Repositories
                     args.Add("%" + name + "%");
                 }
 
-                strsql = strsql + " ORDER BY B.Points DESC, B.Code_Order ASC ";
+                strsql = strsql + " GROUP BY B.Business_ID ORDER BY B.Points DESC, B.Code_Order ASC ";
 
                 // Args are added in the same order as the ? placeholders are appended. Keep the
                 // two in step if filters are reordered.
-                List<BusinessesDTO> busList = (await conn.QueryAsync<BusinessesDTO>(strsql, args.ToArray())).Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
+                List<BusinessesDTO> localList = await conn.QueryAsync<BusinessesDTO>(strsql, args.ToArray());
+                List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
                 if (busList.ToList().Count < itemCountPerPage)
@@ -198,7 +199,7 @@ namespace TorbeRo.Repositories
                     if (CrossConnectivity.Current.IsConnected)
                     {
                         //Query from API , when mobile connected internet
-                       return await GetBusinessFromAPI(busList, categoryID, "", name, 0, (itemCountPerPage * pageCount), remainingItems);
+                       return await GetBusinessFromAPI(busList, categoryID, "", name, 0, Math.Max(0, itemCountPerPage * pageCount - localList.Count), remainingItems);
                     }
                 }
 
@@ -211,8 +212,9 @@ namespace TorbeRo.Repositories
             return Enumerable.Empty<BusinessesDTO>();
         }
         /// <summary>
-        /// Searches by category, name and township. DISTINCT keeps a business with several matching
-        /// categories from appearing once per category row.
+        /// Searches by category, name and township. GROUP BY keeps a business with several matching
+        /// categories from appearing once per category row, which DISTINCT alone does not, since
+        /// the category columns differ.
         /// </summary>
         public async Task<IEnumerable<BusinessesDTO>> GetBusinessAsync(int categoryID, int pageCount, string name, string townshipID)
         {
@@ -250,9 +252,10 @@ namespace TorbeRo.Repositories
                     args.Add("%" + townshipID.ToUpper() + "%");
                 }
 
-                strsql = strsql + " ORDER BY B.Points DESC, B.Code_Order ASC ";
+                strsql = strsql + " GROUP BY B.Business_ID ORDER BY B.Points DESC, B.Code_Order ASC ";
 
-                List<BusinessesDTO> busList = (await conn.QueryAsync<BusinessesDTO>(strsql, args.ToArray())).Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
+                List<BusinessesDTO> localList = await conn.QueryAsync<BusinessesDTO>(strsql, args.ToArray());
+                List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
                 if (busList.ToList().Count < itemCountPerPage)
@@ -269,7 +272,7 @@ namespace TorbeRo.Repositories
                     if (CrossConnectivity.Current.IsConnected)
                     {
                         //Query from API , when mobile connected internet
-                        return await GetBusinessFromAPI(busList, categoryID, townshipID, name, 0, (itemCountPerPage * pageCount), remainingItems);
+                        return await GetBusinessFromAPI(busList, categoryID, townshipID, name, 0, Math.Max(0, itemCountPerPage * pageCount - localList.Count), remainingItems);
                     }
                 }
 

@@ -23,7 +23,15 @@ namespace TorbeRo.Tests
                 return db.Table<T>().ToArray();
         }
 
-        static void ServicesUnreachable() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+        // Every request reaches the services' stand-in, but for those whose path holds `failing`.
+        class FailingProxy : IWebProxy
+        {
+            readonly string failing;
+            public FailingProxy(string failing) => this.failing = failing;
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) => new Uri(destination.AbsolutePath.Contains(failing) ? "http://127.0.0.1:9" : Services.Address);
+            public bool IsBypassed(Uri host) => false;
+        }
 
         [Fact]
         public Task Home_syncs_the_changed_businesses_and_a_second_run_brings_nothing_twice() => OnPhone(async () =>
@@ -37,6 +45,21 @@ namespace TorbeRo.Tests
             Assert.Equal("{\"Code\":\"A011\",\"Url\":\"https://www.youtube.com/watch?v=Lotus101Tour\"}", lotus.VideoLink);
 
             Assert.Equal(1, await new BizAdsNewRespository().UpdateBusinessByAPI());
+            Assert.Equal(34, Local<Businesses>().Length);
+            Assert.Equal(39, Local<BusinessCategory>().Length);
+        });
+
+        [Theory]
+        [InlineData("/modifiedcount/")]
+        [InlineData("/modifieddate/")]
+        [InlineData("/cats-count/")]
+        [InlineData("/cats/")]
+        public Task A_sync_request_that_fails_is_asked_again_on_the_next_run(string failing) => OnPhone(async () =>
+        {
+            HttpClient.DefaultProxy = new FailingProxy(failing);
+            await new BizAdsNewRespository().UpdateBusinessByAPI();
+            Phone.Init(Services.Address);
+            await new BizAdsNewRespository().UpdateBusinessByAPI();
             Assert.Equal(34, Local<Businesses>().Length);
             Assert.Equal(39, Local<BusinessCategory>().Length);
         });
@@ -64,6 +87,9 @@ namespace TorbeRo.Tests
             Assert.Equal("Kamayut, Yangon Region", restaurants[0].Township);
             Assert.Equal(new[] { "Pyay Road Lodge", "Inya Lake Lodge", "Thamada Lodge" }, (await repository.GetBusinessAsyncByCategory(0, 0, "lodge")).Select(b => b.Name));
             Assert.Equal(new[] { "Kandawgyi Guest House", "Pearl Garden Guest House" }, (await repository.GetBusinessAsync(0, 0, "guest house", "T0101")).Select(b => b.Name));
+            // Office Pro Equipment is in two categories, and listed once.
+            Assert.Single(await repository.GetBusinessAsyncByCategory(0, 0, "office pro"));
+            Assert.Single(await repository.GetBusinessAsync(0, 0, "office pro", ""));
             Assert.Equal("Kamayut", (await repository.GetBusinessAsyncByBussinessID(101)).Township);
             Assert.Equal(new[] { "Hotels" }, (await repository.GetAllCategoriesByBussinessID(101)).Select(c => c.Name));
             Assert.Equal("Hotels", (await repository.GetMainCategoryByBussinessID(101)).Name);
@@ -72,6 +98,25 @@ namespace TorbeRo.Tests
             var toppedUp = (await repository.GetBusinessAsyncByCategory(21, 0)).Select(b => b.Name);
             Assert.Equal(new[] { "Golden Lotus Hotel", "Yangon Noodle House", "Golden Lotus Hotel", "Yangon Noodle House" }, toppedUp);
             Assert.Null(repository.StatusMessage);
+
+            ServicesUnreachable();
+            Assert.Equal(new[] { "Golden Lotus Hotel", "Yangon Noodle House" }, (await repository.GetBusinessAsyncByCategory(21, 0)).Select(b => b.Name));
+            Assert.StartsWith("Failed to retrieve data.", repository.StatusMessage);
+        });
+
+        [Fact]
+        public Task The_next_page_goes_on_from_the_service_rows_a_short_local_page_showed() => OnPhone(async () =>
+        {
+            // Six businesses held locally; the service's 34 follow them over the two pages.
+            var sync = new BizAdsNewRespository();
+            await sync.GetAdsBusinessFromAPI("2026-11-01", "2026-11-05", 0, 500);
+            await sync.GetAdsBizCatFromAPI("2026-11-01", "2026-11-05", 0, 500);
+            var repository = new BusinessRepository();
+
+            var first = (await repository.GetBusinessAsync(0, 0, null, null)).ToList();
+            var second = (await repository.GetBusinessAsync(0, 1, null, null)).ToList();
+            Assert.Equal(20, first.Count);
+            Assert.Equal(34, first.Skip(6).Concat(second).Select(b => b.Business_ID).Distinct().Count());
         });
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
 using Plugin.Permissions;
@@ -66,6 +68,8 @@ namespace TorbeRo.Tests
         protected static Task OnPhone(Func<Task> test) => MainThread.Invoke(test).Unwrap();
 
         protected async Task StartApp() => App = await Phone.Start();
+
+        protected static void ServicesUnreachable() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
 
         protected static async Task Until(Func<bool> condition, int seconds = 10)
         {
