@@ -288,10 +288,9 @@ namespace TorbeRo
                 {
                     if (await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Choose State !", "ပြည်နယ်နှင့်တိုင်းဒေသကြီးကို ရွေးချယ်ပါ။", "OK", "Cancel"))
                     {
-                        // Both buttons just close the alert. OK also pops this page, leaving the
-                        // home screen.
-                        this.OnBackButtonPressed();
-                        await Navigation.PopAsync();
+                        // Both buttons close the alert. OK also opens the state list, so the user
+                        // can pick one.
+                        divEntry_Focused();
                     };
                 });
             }
@@ -366,8 +365,7 @@ namespace TorbeRo
         {
             if (await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Choose State !", "ပြည်နယ်နှင့်တိုင်းဒေသကြီးကို ရွေးချယ်ပါ။", "OK", "Cancel"))
             {
-                this.OnBackButtonPressed();
-                await Navigation.PopAsync();
+                divEntry_Focused();
             }
         }
     }

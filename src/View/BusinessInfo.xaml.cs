@@ -144,9 +144,9 @@ namespace TorbeRo.View
         }
         private bool IsUrlValid(string url)
         {
-            // The leading alternative matches any string that begins with a scheme, or a bare
-            // "://" because the scheme group may be empty, with nothing after it checked.
-            return new Regex(@"^(http|https|ftp|)\://|[a-zA-Z0-9\-\.]+\.[a-zA-Z](:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*[^\.\,\)\(\s]$", RegexOptions.IgnoreCase)
+            // The scheme is optional (an empty one before "://" passes too); the host and the rest
+            // are checked either way.
+            return new Regex(@"^((http|https|ftp|)\://)?[a-zA-Z0-9\-\.]+\.[a-zA-Z](:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;%\$#\=~])*[^\.\,\)\(\s]$", RegexOptions.IgnoreCase)
                 .IsMatch(url);
         }
         private void Website_TextChanged(object sender, TextChangedEventArgs e)
@@ -206,10 +206,9 @@ namespace TorbeRo.View
         }
         private void goToHomePage()
         {
-            MyHome myHome = new MyHome();
-            // The home page is pushed on top of this one rather than popping back, so this form
-            // stays on the navigation stack.
-            Navigation.PushAsync(myHome, true);
+            // Back to the home page this form was opened from, so the sent form leaves the
+            // navigation stack.
+            Navigation.PopAsync(true);
         }
         private bool Validate()
         {
@@ -221,14 +220,17 @@ namespace TorbeRo.View
             }
             else
                 lblBizName.IsVisible = false;
-            // A malformed business email only shows the warning label; it does not set isValid to
-            // false, so the form can still be sent with it.
+            // A malformed business email shows the warning label and blocks sending, as the contact
+            // email does.
             if (!string.IsNullOrEmpty(BizEmail.Text))
             {
                 if (Regex.IsMatch(BizEmail.Text, emailRegex, RegexOptions.IgnoreCase))
                     lblBizEmail.IsVisible = false;
                 else
+                {
                     lblBizEmail.IsVisible = true;
+                    isValid = false;
+                }
             }
             // A malformed website likewise only toggles the label and never blocks sending.
             if (!string.IsNullOrEmpty(BizWebsite.Text))
@@ -279,7 +281,7 @@ namespace TorbeRo.View
             }
             else
                 lblContPhNo.IsVisible = false;
-            // Unlike the business email, an invalid contact email does block sending.
+            // An invalid contact email blocks sending too.
             if (!string.IsNullOrEmpty(ContEmail.Text))
             {
                 if (Regex.IsMatch(ContEmail.Text, emailRegex, RegexOptions.IgnoreCase))

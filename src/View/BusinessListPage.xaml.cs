@@ -25,6 +25,7 @@ namespace TorbeRo.View
         private string _categoryId = "";
         private bool _isLoading;
         private int _pageCount;
+        private int _searchCount;
         private Map _map;
 
         public BusinessListPage(string categoryID, string categoryName)
@@ -68,14 +69,19 @@ namespace TorbeRo.View
         }
 
         /// <summary>
-        /// Fires and forgets: callers continue before results arrive, so several calls can overlap
-        /// and append to the same list in completion order. An empty first page (pageCount 0) shows
+        /// Callers continue before results arrive; a page that comes after a newer search or
+        /// clearing has emptied the list is dropped. An empty first page (pageCount 0) shows
         /// "No record found!" when online, or an alert when offline; empty later pages change
         /// nothing visible.
         /// </summary>
-        private async void BindSearchList(string categoryId, int pageCount, string name)
+        private async Task BindSearchList(string categoryId, int pageCount, string name)
         {
+            var search = _searchCount;
             var businesses = await _businessRepository.GetBusinessAsyncApiByCategory(categoryId, pageCount, name);
+            if (search != _searchCount)
+            {
+                return;
+            }
             if (businesses.Count() == 0 && pageCount == 0)
             {
                 if (_businessRepository.CheckConnection())
@@ -106,7 +112,7 @@ namespace TorbeRo.View
 
         /// <summary>
         /// Advances to the next page at once, then fetches after a two-second one-shot timer.
-        /// _isLoading is cleared right after the fetch is started, not when it finishes.
+        /// _isLoading is cleared when the fetch has finished, so pages come in order.
         /// </summary>
         private async Task LoadItems()
         {
@@ -115,9 +121,11 @@ namespace TorbeRo.View
             actLoading.IsRunning = true;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
-                BindSearchList(_categoryId, _pageCount, searchBar.Text);
-                actLoading.IsRunning = false;
-                _isLoading = false;
+                BindSearchList(_categoryId, _pageCount, searchBar.Text).ContinueWith(fetch =>
+                {
+                    actLoading.IsRunning = false;
+                    _isLoading = false;
+                }, TaskScheduler.FromCurrentSynchronizationContext());
                 // Returning false makes the timer run only once.
                 return false;
             });
@@ -142,6 +150,7 @@ namespace TorbeRo.View
             {
                 _lstBussiness.Clear();
                 _pageCount = 0;
+                _searchCount++;
                 BindSearchList(_categoryId, _pageCount, searchBar.Text);
             }
         }
@@ -153,6 +162,7 @@ namespace TorbeRo.View
         {
             _lstBussiness.Clear();
             _pageCount = 0;
+            _searchCount++;
             BindSearchList(_categoryId, _pageCount, searchBar.Text);
         }
 
@@ -253,7 +263,7 @@ namespace TorbeRo.View
                     {
                         Type = PinType.Place,
                         Position = position,
-                        Label = ((BusinessApiDTO) img.BindingContext).GoogleMap[0].Title,
+                        Label = item.Title,
                         Address = ((BusinessApiDTO) img.BindingContext).Address
                     };
                     map.Pins.Add(pin);

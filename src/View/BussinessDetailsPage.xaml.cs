@@ -548,16 +548,16 @@ namespace TorbeRo.View
                             };
 
 
-                            // Photos without a src are skipped; they stay in photoList but get no
-                            // thumbnail.
-                            if (photo.src != null)
+                            // Photos without a src that is an absolute URL are skipped; they stay in
+                            // photoList but get no thumbnail.
+                            if (Uri.TryCreate(photo.src, UriKind.Absolute, out Uri photoUri))
                             {
 
                                 Xamarin.Forms.Image img = new Xamarin.Forms.Image
                                 {
                                     Source = new UriImageSource
                                     {
-                                        Uri = new Uri(photo.src),
+                                        Uri = photoUri,
                                         CachingEnabled = true,
                                         CacheValidity = new TimeSpan(5, 0, 0, 0)
                                     },

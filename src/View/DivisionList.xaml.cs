@@ -38,9 +38,13 @@ namespace TorbeRo.View
         }
         private async void searchDivision_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Each keystroke starts its own fetch, and whichever finishes last sets the list, so
-            // results may not match the current text.
+            // Each keystroke starts its own fetch; a reply for text that has changed since is
+            // dropped, so the list matches the current text.
             var allDivisionList = await divRepository.GetAllDivisionsAsyncApi(e.NewTextValue);
+            if (e.NewTextValue != searchBar.Text)
+            {
+                return;
+            }
             var allDivisionListForBinding = allDivisionList.OrderBy(t => t.Division).ToList();
             // Text starting with "al" or empty text shows the all-regions entry; its empty
             // division_id is stored as the selection when picked.

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using TorbeRo.Model;
 using TorbeRo.Repositories;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -21,9 +23,19 @@ namespace TorbeRo.View
             BindEventList(feed);
         }
 
+        /// <summary>
+        /// The repository lets a failed request through: the page then shows no items.
+        /// </summary>
         private async void BindEventList(string feed)
         {
-            var events = (await myYangonRepository.GetAll(feed, DateTime.Now.ToString("yyyy-MM-dd"))).ToList();
+            var events = new List<MyYangonEvent>();
+            try
+            {
+                events = (await myYangonRepository.GetAll(feed, DateTime.Now.ToString("yyyy-MM-dd"))).ToList();
+            }
+            catch (Exception)
+            {
+            }
             lblMsg.IsVisible = events.Count == 0;
             eventList.ItemsSource = events;
         }

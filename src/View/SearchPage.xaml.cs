@@ -48,10 +48,9 @@ namespace TorbeRo.View
             // appear without rebinding.
             BindingContext = lstBusiness;
             InitializeComponent();
-            // BindSearchList is async void and is not awaited, so the constructor goes on while
-            // the first page is still being fetched and rows are added later. It runs after
-            // InitializeComponent because an empty result (offline) comes back at once and shows
-            // lblMsg.
+            // BindSearchList is not awaited, so the constructor goes on while the first page is
+            // still being fetched and rows are added later. It runs after InitializeComponent
+            // because an empty result (offline) comes back at once and shows lblMsg.
             this.BindSearchList();
 
             // Reaching the last row triggers the next page, but only when no page is loading and
@@ -75,7 +74,7 @@ namespace TorbeRo.View
             await Navigation.PushModalAsync(new RootPageDetail());
         }
 
-        private async void BindSearchList()
+        private async Task BindSearchList()
         {
             IEnumerable<BusinessApiDTO> lst = await businessRepository.GetBusinessAsyncApi(name, categoryID, townshipID, divisionID, page_count);
             // The "no results" label is shown only when the first page comes back empty; an empty
@@ -99,17 +98,19 @@ namespace TorbeRo.View
             // scroll to the end asks for the next one.
             page_count = page_count + 1;
                 isLoading = true;
+                var title = this.Title;
                 this.Title = "Loading";
                 actLoading.IsRunning = true;
                 // The fetch runs once, two seconds later, because the callback returns false.
-                // isLoading is cleared in the callback just after the fetch starts, not when its
-                // rows arrive.
+                // isLoading is cleared, and the title put back, when its rows have arrived.
                 Device.StartTimer(TimeSpan.FromSeconds(2), () =>
                 {
-                    BindSearchList();
-                    this.Title = "Done";
-                    isLoading = false;
-                    actLoading.IsRunning = false;
+                    BindSearchList().ContinueWith(fetch =>
+                    {
+                        this.Title = title;
+                        isLoading = false;
+                        actLoading.IsRunning = false;
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                     return false;
                 });
          }
@@ -225,7 +226,7 @@ namespace TorbeRo.View
                             {
                                 Type = PinType.Place,
                                 Position = pin,
-                                Label = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).GoogleMap[0].Title,
+                                Label = p.Title,
                                 Address = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).Address,
                             };
                             map.Pins.Add(md);

@@ -11,9 +11,11 @@ namespace TorbeRo.View
     public partial class TownshipsList : ContentPage
     {
         TownshipRepository tspRepository = new TownshipRepository();
+        string divisionID;
         public TownshipsList(string div_Id)
         {
             InitializeComponent();
+            divisionID = div_Id;
             BindTownshipList(div_Id);
         }
 
@@ -41,12 +43,17 @@ namespace TorbeRo.View
 
         private async void searchTownship_TextChanged(object sender, TextChangedEventArgs e)
         {
-           // Search ignores the region passed to the constructor, so results may span all regions.
+           // Search keeps to the region passed to the constructor.
            var townships =
-                (from t in (await tspRepository.GetAllTownshipsAsyncApi(e.NewTextValue, "")).ToList()
+                (from t in (await tspRepository.GetAllTownshipsAsyncApi(e.NewTextValue, divisionID)).ToList()
                  orderby t.Name_Myanmar
                  select t
                  ).ToList();
+            // A reply for text that has changed since is stale: the newer text's reply sets the list.
+            if (e.NewTextValue != searchBar.Text)
+            {
+                return;
+            }
             // An empty query shows the "all townships" entry again; a query starting with "al"
             // keeps it reachable by typing.
             if (e.NewTextValue.StartsWith("al") || e.NewTextValue.Length == 0)

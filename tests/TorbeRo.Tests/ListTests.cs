@@ -62,6 +62,17 @@ namespace TorbeRo.Tests
         });
 
         [Fact]
+        public Task A_search_pressed_before_the_first_page_came_lists_only_its_own_rows() => OnPhone(async () =>
+        {
+            var page = await OpenTile("Hotels");
+            SearchFor(page, "lodge");
+
+            var list = await Rows(page, "businessList", 3);
+            await Task.Delay(500);
+            Assert.Equal(3, list.TemplatedItems.Count);
+        });
+
+        [Fact]
         public Task Offline_a_tile_shows_the_message_and_the_alert() => OnPhone(async () =>
         {
             await StartApp();

@@ -38,6 +38,17 @@ namespace TorbeRo.Tests
         });
 
         [Fact]
+        public Task My_Yangon_with_its_feed_unreachable_shows_no_items() => OnPhone(async () =>
+        {
+            var myYangon = await OpenFromMenu<MyYangon>(0);
+            ServicesUnreachable();
+            Tap(myYangon, "fashion");
+
+            var page = await WaitFor<MyYangonListPage>();
+            await Until(() => page.FindByName<Label>("lblMsg").IsVisible);
+        });
+
+        [Fact]
         public Task My_Yangon_offline_alerts_and_opens_nothing() => OnPhone(async () =>
         {
             var myYangon = await OpenFromMenu<MyYangon>(0);

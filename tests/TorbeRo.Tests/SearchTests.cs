@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
+using TorbeRo.Host;
 using TorbeRo.Model;
 using TorbeRo.View;
 using Xamarin.Forms;
@@ -23,31 +24,37 @@ namespace TorbeRo.Tests
             return home;
         }
 
+        // Opens the list, types the text into its search box and picks the one row left.
+        async Task SearchAndPick<T>(string label, string list, int count, string text) where T : Page
+        {
+            Tap(Shown<MyHome>(), label);
+            var page = await WaitFor<T>();
+            await Rows(page, list, count);
+            page.FindByName<SearchBar>("searchBar").Text = text;
+            var found = await Rows(page, list, 1);
+            found.SelectedItem = Row(found, 0);
+            await Until(() => Shown<T>() == null);
+        }
+
         [Fact]
         public Task Search_lists_the_services_rows_for_the_picks_and_the_name() => OnPhone(async () =>
         {
             await StartApp();
             var home = await Pick<DivisionList>("divEntry", "divisionList", 4, 1);
             Assert.Equal("Yangon Region", home.FindByName<Label>("divEntry").Text);
-            await Pick<TownshipsList>("tspEntry", "townshipList", 5, 1);
-            Assert.Equal("Kamayut", home.FindByName<Label>("tspEntry").Text);
-
-            Tap(home, "catEntry");
-            var categories = await WaitFor<CategoriesList>();
-            await Rows(categories, "categoryList", 7);
-            categories.FindByName<SearchBar>("searchBar").Text = "hot";
-            var hotels = await Rows(categories, "categoryList", 1);
-            hotels.SelectedItem = Row(hotels, 0);
-            await Until(() => Shown<CategoriesList>() == null);
+            // Only Yangon Region's: not Mandalay Region's Pyigyitagon nor Shan State's Taunggyi.
+            await SearchAndPick<TownshipsList>("tspEntry", "townshipList", 5, "ta");
+            Assert.Equal("Botahtaung", home.FindByName<Label>("tspEntry").Text);
+            await SearchAndPick<CategoriesList>("catEntry", "categoryList", 7, "hot");
             Assert.Equal("Hotels", home.FindByName<Label>("catEntry").Text);
 
-            home.FindByName<SearchBar>("searchBar").Text = "guest house";
+            home.FindByName<SearchBar>("searchBar").Text = "hotel";
             home.FindByName<Button>("btnSearch").SendClicked();
 
             var search = await WaitFor<SearchPage>();
             var rows = await Rows(search, "businessList", 2);
             Assert.Equal("Hotels", search.Title);
-            Assert.Equal(new[] { "Kandawgyi Guest House", "Pearl Garden Guest House" },
+            Assert.Equal(new[] { "Sanchaung Garden Hotel", "Botahtaung Jetty Hotel" },
                 Enumerable.Range(0, 2).Select(i => ((BusinessApiDTO)Row(rows, i)).Name));
             Assert.False(search.FindByName<Label>("lblMsg").IsVisible);
         });
@@ -65,14 +72,20 @@ namespace TorbeRo.Tests
             await Rows(search, "businessList", 28);
         });
 
-        [Fact]
-        public Task Search_without_a_state_asks_for_one_and_opens_nothing() => OnPhone(async () =>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public Task Search_without_a_state_asks_for_one_and_OK_opens_the_states(bool ok) => OnPhone(async () =>
         {
+            Phone.AcceptAlerts = ok;
             await StartApp();
             Shown<MyHome>().FindByName<Button>("btnSearch").SendClicked();
 
             await Until(() => Alerts().Contains("Choose State !"));
+            if (ok)
+                await WaitFor<DivisionList>();
             Assert.Null(Shown<SearchPage>());
+            Assert.Equal(ok, Shown<DivisionList>() != null);
         });
 
         [Theory]
