@@ -119,9 +119,12 @@ namespace TorbeRo.View
             _pageCount++;
             _isLoading = true;
             actLoading.IsRunning = true;
+            var search = _searchCount;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
-                BindSearchList(_categoryId, _pageCount, searchBar.Text).ContinueWith(fetch =>
+                // A search in the meantime has asked for its own first page; this one is not fetched.
+                var fetch = search == _searchCount ? BindSearchList(_categoryId, _pageCount, searchBar.Text) : Task.CompletedTask;
+                fetch.ContinueWith(done =>
                 {
                     actLoading.IsRunning = false;
                     _isLoading = false;

@@ -73,6 +73,19 @@ namespace TorbeRo.Tests
         });
 
         [Fact]
+        public Task A_search_pressed_while_the_next_page_waits_lists_only_its_own_rows() => OnPhone(async () =>
+        {
+            var page = await OpenTile("Hotels");
+            var list = await Rows(page, "businessList", 20);
+            list.SendCellAppearing(list.TemplatedItems[19]);
+            SearchFor(page, "lodge");
+
+            await Rows(page, "businessList", 3);
+            await Task.Delay(3000);
+            Assert.Equal(3, list.TemplatedItems.Count);
+        });
+
+        [Fact]
         public Task Offline_a_tile_shows_the_message_and_the_alert() => OnPhone(async () =>
         {
             await StartApp();
