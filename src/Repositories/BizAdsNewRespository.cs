@@ -37,10 +37,10 @@ namespace TorbeRo.Repositories
 
         private HttpClient CreateHttpClient()
         {
-            var filter = new HttpClient();
-            filter.DefaultRequestHeaders.Accept.Clear();
-            filter.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            return filter;
+            var httpClient = new HttpClient();
+            httpClient.DefaultRequestHeaders.Accept.Clear();
+            httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            return httpClient;
         }
 
         /// <summary>
@@ -54,24 +54,11 @@ namespace TorbeRo.Repositories
             {
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    await conn.Table<Businesses>().CountAsync();
-                    await conn.Table<BusinessCategory>().CountAsync();
-
                     //Update Businesses
                     await PostGetLastUpdatedBiz();
 
-                    await conn.Table<BackgroundSync>().Where(l => l.UpdatedType == (int)BackgroundUpdatedType.Business_Ads).FirstOrDefaultAsync();
-
-                    await conn.Table<Businesses>().CountAsync();
-                    await conn.Table<BusinessCategory>().CountAsync();
-
                     //Update Business Category
                     int rBizCat = await PostGetLastUpdatedBizCat();
-
-                    await conn.Table<BackgroundSync>().Where(l => l.UpdatedType == (int)BackgroundUpdatedType.BizCat_Ads).FirstOrDefaultAsync();
-
-                    await conn.Table<Businesses>().CountAsync();
-                    await conn.Table<BusinessCategory>().CountAsync();
                     return rBizCat;
                 }
                 else
@@ -215,7 +202,6 @@ namespace TorbeRo.Repositories
 
                     var content = await CreateHttpClient().GetStringAsync(url);
 
-                    Businesses bs = new Businesses();
                     IEnumerable<AdsBiz> postsJson = JsonConvert.DeserializeObject<IEnumerable<AdsBiz>>(content);
                     var dataList = new List<Businesses>();
 
@@ -224,9 +210,9 @@ namespace TorbeRo.Repositories
                         // PackageInfo is split as text on "}, ", which assumes it serialises as a
                         // JSON array of objects. Each piece then gets its braces or brackets
                         // restored below.
-                        string[] Reflist = Regex.Split(biz.PackageInfo.ToString(), @"}, ");
+                        string[] Reflist = Regex.Split(biz.PackageInfo, @"}, ");
 
-                        bs = new Businesses();
+                        Businesses bs = new Businesses();
                         bs.Business_ID = biz.Advertisement_ID;
                         bs.Name = biz.Name==null?"":biz.Name;
                         bs.Name_Myanmar = biz.Name_Myanmar == null ? "" : biz.Name_Myanmar;
@@ -258,7 +244,7 @@ namespace TorbeRo.Repositories
                                 string strValue;
                                 if (i == 0)
                                 {
-                                    strValue = Reflist[i].ToString();
+                                    strValue = Reflist[i];
                                     // The first piece drops its opening "[" and gets back the "}"
                                     // lost in the split.
                                     strValue = strValue.Substring(1, strValue.Length - 1) + "}";
@@ -267,11 +253,11 @@ namespace TorbeRo.Repositories
                                 {
                                     // The last piece is cut at its final "]"; a last piece with no
                                     // "]" throws and drops this whole page.
-                                    strValue = Reflist[i].ToString().Substring(0, Reflist[i].ToString().LastIndexOf("]"));
+                                    strValue = Reflist[i].Substring(0, Reflist[i].LastIndexOf("]"));
                                 }
                                 else
                                 {
-                                    strValue = Reflist[i].ToString() + "}";
+                                    strValue = Reflist[i] + "}";
                                 }
 
                                 // Pieces are routed by the code they contain, and the first match
@@ -349,8 +335,7 @@ namespace TorbeRo.Repositories
         {
             try
             {
-                Businesses bz = new Businesses();
-                bz = await conn.Table<Businesses>().Where(b => b.Business_ID == item.Business_ID).FirstOrDefaultAsync();
+                Businesses bz = await conn.Table<Businesses>().Where(b => b.Business_ID == item.Business_ID).FirstOrDefaultAsync();
                 if (bz != null)
                 {
 
@@ -490,13 +475,12 @@ namespace TorbeRo.Repositories
 
                 var content = await CreateHttpClient().GetStringAsync(url);
 
-                BusinessCategory bs = new BusinessCategory();
                 IEnumerable<BusinessCategory> postsJson = JsonConvert.DeserializeObject<IEnumerable<BusinessCategory>>(content);
                 var dataList = new List<BusinessCategory>();
 
                 foreach (BusinessCategory biz in postsJson)
                 {
-                    bs = new BusinessCategory();
+                    BusinessCategory bs = new BusinessCategory();
                     bs.BizCat_ID = biz.BizCat_ID;
                     bs.Business_ID = biz.Business_ID;
                     bs.Category_ID = biz.Category_ID;
@@ -530,8 +514,7 @@ namespace TorbeRo.Repositories
         {
             try
             {
-                BusinessCategory biz = new BusinessCategory();
-                biz = await conn.Table<BusinessCategory>().Where(b => b.BizCat_ID == item.BizCat_ID).FirstOrDefaultAsync();
+                BusinessCategory biz = await conn.Table<BusinessCategory>().Where(b => b.BizCat_ID == item.BizCat_ID).FirstOrDefaultAsync();
                 if (biz != null)
                 {
 

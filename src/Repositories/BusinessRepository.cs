@@ -113,16 +113,16 @@ namespace TorbeRo.Repositories
                 List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
-                if (busList.ToList().Count < itemCountPerPage)
+                if (busList.Count < itemCountPerPage)
                 {
                     //If List Count is 0, then create an empty list, and When calling API will check the list is zero
-                    if (busList.ToList().Count == 0)
+                    if (busList.Count == 0)
                     {
                         busList = new List<BusinessesDTO>();
                     }
 
                     //Getting Remaining Items
-                    int remainingItems = itemCountPerPage - busList.ToList().Count;
+                    int remainingItems = itemCountPerPage - busList.Count;
 
                     // The service's rows follow all the local ones, so the skip sent to it is the
                     // page's offset less the local rows. With 5 local rows, page 0 asks for 15
@@ -185,16 +185,16 @@ namespace TorbeRo.Repositories
                 List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
-                if (busList.ToList().Count < itemCountPerPage)
+                if (busList.Count < itemCountPerPage)
                 {
                     //If List Count is 0, then create an empty list, and When calling API will check the list is zero
-                    if (busList.ToList().Count == 0)
+                    if (busList.Count == 0)
                     {
                         busList = new List<BusinessesDTO>();
                     }
 
                     //Getting Remaining Items
-                    int remainingItems = itemCountPerPage - busList.ToList().Count;
+                    int remainingItems = itemCountPerPage - busList.Count;
 
                     if (CrossConnectivity.Current.IsConnected)
                     {
@@ -258,16 +258,16 @@ namespace TorbeRo.Repositories
                 List<BusinessesDTO> busList = localList.Skip(itemCountPerPage * pageCount).Take(itemCountPerPage).ToList();
 
                 //If List Count is less than 20 rows, then can use API Calls
-                if (busList.ToList().Count < itemCountPerPage)
+                if (busList.Count < itemCountPerPage)
                 {
                     //If List Count is 0, then create an empty list, and When calling API will check the list is zero
-                    if (busList.ToList().Count == 0)
+                    if (busList.Count == 0)
                     {
                         busList = new List<BusinessesDTO>();
                     }
 
                     //Getting Remaining Items
-                    int remainingItems = itemCountPerPage - busList.ToList().Count;
+                    int remainingItems = itemCountPerPage - busList.Count;
 
                     if (CrossConnectivity.Current.IsConnected)
                     {
@@ -300,7 +300,7 @@ namespace TorbeRo.Repositories
                                 " B.Points, B.BusinessProfile,B.Website,B.Logo,B.SocialProfile,B.ProductService,B.Specialization,B.GoogleMap,B.WorkingHour,B.VideoLink,B.Photos " +
                                 " FROM Businesses B " +
                                 " INNER JOIN Townships T ON B.Township_ID = T.Township_ID " +
-                                " WHERE B.Business_ID=" + bussinessID.ToString() ?? "";
+                                " WHERE B.Business_ID=" + bussinessID.ToString();
 
                 var result = await conn.QueryAsync<Businesses>(strsql);
 
@@ -309,7 +309,7 @@ namespace TorbeRo.Repositories
                     //Query from API , when mobile connected internet
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        var json = await CreateHttpClient().GetStringAsync(string.Format(UrlBiz, bussinessID)); ;
+                        var json = await CreateHttpClient().GetStringAsync(string.Format(UrlBiz, bussinessID));
                         var objResult = JsonConvert.DeserializeObject<IEnumerable<Businesses>>(json);
                         busInfo = objResult.FirstOrDefault();
 
@@ -346,7 +346,7 @@ namespace TorbeRo.Repositories
                 string strsql = "SELECT C.*" +
                                 " FROM BusinessCategory BC" +
                                 " INNER JOIN Categories C ON BC.Category_ID = C.Category_ID " +
-                                " WHERE BC.Business_ID = " + bussinessID.ToString() ?? "";
+                                " WHERE BC.Business_ID = " + bussinessID.ToString();
 
                 var result = await conn.QueryAsync<Categories>(strsql);
 
@@ -390,7 +390,7 @@ namespace TorbeRo.Repositories
                 string strsql = "SELECT C.*" +
                                 " FROM BusinessCategory BC" +
                                 " INNER JOIN Categories C ON BC.Category_ID = C.Category_ID " +
-                                " WHERE BC.Main=1 AND BC.Business_ID = " + bussinessID.ToString() ?? "";
+                                " WHERE BC.Main=1 AND BC.Business_ID = " + bussinessID.ToString();
 
                 var result = await conn.QueryAsync<Categories>(strsql);
 

@@ -49,7 +49,7 @@ namespace TorbeRo.Repositories
                 return result;
             }
                
-            return Enumerable.Empty<MyYangonEvent>() as IEnumerable<MyYangonEvent>;
+            return Enumerable.Empty<MyYangonEvent>();
         }          
 
         private HttpClient CreateHttpClient()
