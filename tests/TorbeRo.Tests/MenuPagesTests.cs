@@ -23,9 +23,9 @@ namespace TorbeRo.Tests
         }
 
         [Theory]
-        [InlineData("fashion", "Events", "Yangon Food Festival")]
-        [InlineData("beauty", "Promotions", "Year-end Sale")]
-        [InlineData("hotel", "Movies", "The Golden Harp")]
+        [InlineData("imgEvent", "Events", "Yangon Food Festival")]
+        [InlineData("imgPromo", "Promotions", "Year-end Sale")]
+        [InlineData("imgMovies", "Movies", "The Golden Harp")]
         public Task My_Yangon_lists_todays_items_of_each_feed(string tile, string title, string item) => OnPhone(async () =>
         {
             var myYangon = await OpenFromMenu<MyYangon>(0);
@@ -42,7 +42,7 @@ namespace TorbeRo.Tests
         {
             var myYangon = await OpenFromMenu<MyYangon>(0);
             ServicesUnreachable();
-            Tap(myYangon, "fashion");
+            Tap(myYangon, "imgEvent");
 
             var page = await WaitFor<MyYangonListPage>();
             await Until(() => page.FindByName<Label>("lblMsg").IsVisible);
@@ -53,7 +53,7 @@ namespace TorbeRo.Tests
         {
             var myYangon = await OpenFromMenu<MyYangon>(0);
             CrossConnectivity.Current.IsConnected = false;
-            Tap(myYangon, "fashion");
+            Tap(myYangon, "imgEvent");
 
             await Until(() => Alerts().Contains("Information"));
             Assert.Same(myYangon, Shown<MyYangon>());
