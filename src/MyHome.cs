@@ -69,8 +69,8 @@ namespace TorbeRo
 
         private async void CheckUpdatedAds()
         {
-            var result = new BizAdsNewRespository();
-            await result.UpdateBusinessByAPI();
+            var adsRepository = new BizAdsNewRespository();
+            await adsRepository.UpdateBusinessByAPI();
         }
 
         private async void CheckVersion()
@@ -134,7 +134,7 @@ namespace TorbeRo
         async void BindPicker()
         {
             IEnumerable<Categories> cat_results = await catRepository.GetAllCategoryAsync();
-            // Overwritten below at 126; only the list with the leading "all" entry stays bound.
+            // Overwritten below; only the list with the leading "all" entry stays bound.
             pickerCat.ItemsSource = cat_results.ToList();
 
             List<Categories> cats = cat_results.ToList();
@@ -262,12 +262,12 @@ namespace TorbeRo
             if (selectedIndex == -1) { }
             else
             {
-                var tsp = (MDivisions)picker.SelectedItem;
+                var division = (MDivisions)picker.SelectedItem;
                 if (selectedIndex == 0)
                 {
                     division_selected = null;
                 }
-                else { division_selected = tsp.division_id; }
+                else { division_selected = division.division_id; }
             }
         }
 
@@ -357,8 +357,8 @@ namespace TorbeRo
         
         void divEntry_Focused()
         {
-            DivisionList townshipsList = new DivisionList();
-            Navigation.PushAsync(townshipsList);
+            DivisionList divisionList = new DivisionList();
+            Navigation.PushAsync(divisionList);
         }
 
         async void ShowChooseStateAlert()

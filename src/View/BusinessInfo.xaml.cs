@@ -169,20 +169,20 @@ namespace TorbeRo.View
                 {
                     var newInfo = new BizInfo
                     {
-                        business_name = (BizName.Text.Trim()).ToString(),
-                        business_name_mm = (BizName.Text.Trim()).ToString(),
-                        business_name_mm3 = (BizName.Text.Trim()).ToString(),
-                        emails = string.IsNullOrEmpty(BizEmail.Text) ? " " : (BizEmail.Text.Trim()).ToString(),
-                        phones = string.IsNullOrEmpty(BizPhNo.Text) ? " " : (BizPhNo.Text.Trim()).ToString(),
-                        website = string.IsNullOrEmpty(BizWebsite.Text) ? " " : (BizWebsite.Text.Trim()).ToString(),
-                        address = (BizAdd.Text.Trim()).ToString(),
+                        business_name = BizName.Text.Trim(),
+                        business_name_mm = BizName.Text.Trim(),
+                        business_name_mm3 = BizName.Text.Trim(),
+                        emails = string.IsNullOrEmpty(BizEmail.Text) ? " " : BizEmail.Text.Trim(),
+                        phones = string.IsNullOrEmpty(BizPhNo.Text) ? " " : BizPhNo.Text.Trim(),
+                        website = string.IsNullOrEmpty(BizWebsite.Text) ? " " : BizWebsite.Text.Trim(),
+                        address = BizAdd.Text.Trim(),
                         category_id = cat_selected,
                         category_name = selected_cat_name,
                         township_id = township_selected,
                         township = selected_tsp_name,
-                        contact_person = (ContName.Text.Trim()).ToString(),
-                        contact_phones = (ContPhNo.Text.Trim()).ToString(),
-                        contact_email = string.IsNullOrEmpty(ContEmail.Text) ? " " : (ContEmail.Text.Trim()).ToString(),
+                        contact_person = ContName.Text.Trim(),
+                        contact_phones = ContPhNo.Text.Trim(),
+                        contact_email = string.IsNullOrEmpty(ContEmail.Text) ? " " : ContEmail.Text.Trim(),
                         user_platform = Device.RuntimePlatform == Device.iOS ? "iOS" : Device.RuntimePlatform == Device.Android ? "Android" : Device.RuntimePlatform == "WinPhone" ? "WinPhone" : "UWP"
                     };
                     newInfo.postalcode = " ";

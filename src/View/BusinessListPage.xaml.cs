@@ -173,9 +173,9 @@ namespace TorbeRo.View
         {
             if (e.SelectedItem != null)
             {
-                var pageTwo = new BussinessDetailsPage((BusinessApiDTO) e.SelectedItem, Title);
+                var bussinessDetailsPage = new BussinessDetailsPage((BusinessApiDTO) e.SelectedItem, Title);
                 ((ListView) sender).SelectedItem = null;
-                Navigation.PushAsync(pageTwo);
+                Navigation.PushAsync(bussinessDetailsPage);
             }
         }
 
@@ -187,7 +187,7 @@ namespace TorbeRo.View
             {
                 if (website != null)
                 {
-                    data = website[0].URL.Trim() + "";
+                    data = website[0].URL.Trim();
                     data = data.Replace("https://", "").Replace("http://", "");
                     data = data.Split(',')[0].Trim();
                 }
@@ -222,7 +222,7 @@ namespace TorbeRo.View
             {
                 if (website != null)
                 {
-                    data = website[0].URL.Trim() + "";
+                    data = website[0].URL.Trim();
                     data = data.Replace("https://", "").Replace("http://", "");
                     // Also removes a scheme that lacked slashes after the split, e.g.
                     // "https:facebook.com/x".
@@ -259,9 +259,9 @@ namespace TorbeRo.View
                 {
                     // Each point re-centres the map, so the view ends on the last point in the
                     // list.
-                    map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position((double) item.Lat, (double) item.Lng),
+                    map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(item.Lat, item.Lng),
                         Distance.FromMiles(2)));
-                    var position = new Position((double) item.Lat, (double) item.Lng);
+                    var position = new Position(item.Lat, item.Lng);
                     var pin = new Pin
                     {
                         Type = PinType.Place,
@@ -271,7 +271,7 @@ namespace TorbeRo.View
                     };
                     map.Pins.Add(pin);
                 }
-                var isDefaultLogoVisible = ((BusinessApiDTO) img.BindingContext).IsDefaultLogoVisible.ToString();
+                var isDefaultLogoVisible = ((BusinessApiDTO) img.BindingContext).IsDefaultLogoVisible;
                 var name = ((BusinessApiDTO) img.BindingContext).Name;
                 var direction = new Direction(map, isDefaultLogoVisible, name);
                 await Navigation.PushModalAsync(direction);

@@ -11,8 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using Net = System.Net;
-using Text = System.Text;
-using Android = Plugin.Connectivity;
+using Plugin.Connectivity;
 using System.Text.RegularExpressions;
 using Plugin.Share;
 
@@ -37,8 +36,6 @@ namespace TorbeRo.View
             bizDTO = businessDTO;
 
             BindTitle();
-
-            return;
         }
 
         WebView wvYoutube = new WebView { HeightRequest = 250 };
@@ -76,8 +73,6 @@ namespace TorbeRo.View
             Title = strCategory;
 
             BindBussinessDetails();
-
-            return;
         }
 
         /// <summary>
@@ -216,7 +211,7 @@ namespace TorbeRo.View
             var sp = busInfo.SocialProfile;
             // IsFacebookVisible is compared as the string "True", so any other casing hides the
             // link.
-            if ((busInfo.IsFacebookVisible == "True"))
+            if (busInfo.IsFacebookVisible == "True")
             {
 
                 if (sp[0].URL != null)
@@ -314,7 +309,7 @@ namespace TorbeRo.View
                     // The text is decoded and then encoded again, so entities that were already
                     // escaped are not escaped twice when the result is placed in the WebView HTML.
                     str = Net.WebUtility.HtmlEncode(Net.WebUtility.HtmlDecode(str));
-                    productList += "<h3>Bussiness Profile</h3>" + "<p class=\"mmzg\">" + str + "</p>"; ;
+                    productList += "<h3>Bussiness Profile</h3>" + "<p class=\"mmzg\">" + str + "</p>";
                 }
             }
 
@@ -333,7 +328,7 @@ namespace TorbeRo.View
                 productList += "<h3>Product / Service</h3>";
                 foreach (Specialization sp1 in p)
                 {
-                    productList += "<p class=\"mmzg\">" + Net.WebUtility.HtmlEncode(Net.WebUtility.HtmlDecode((sp1.Value))) + "</p>";
+                    productList += "<p class=\"mmzg\">" + Net.WebUtility.HtmlEncode(Net.WebUtility.HtmlDecode(sp1.Value)) + "</p>";
                 }
 
             }
@@ -364,9 +359,8 @@ namespace TorbeRo.View
 
             slMap.IsVisible = false;
             // The map needs network tiles, so offline it stays hidden. Any failure while building
-            // it, such as Lat or Lng text that does not parse, is shown to the user instead of
-            // ending the page build.
-            if (Android.CrossConnectivity.Current.IsConnected)
+            // it is shown to the user instead of ending the page build.
+            if (CrossConnectivity.Current.IsConnected)
             {
                 try
                 {
@@ -387,10 +381,10 @@ namespace TorbeRo.View
                             // The view is re-centred on every location in turn, so the map finally
                             // shows a 2-mile radius around the last pin.
                             map.MoveToRegion(MapSpan.FromCenterAndRadius(
-                                    new Position(Convert.ToDouble(phm.Lat), Convert.ToDouble(phm.Lng)), Distance.FromMiles(2)));
+                                    new Position(phm.Lat, phm.Lng), Distance.FromMiles(2)));
 
                             //initial the position that we want to target on the map
-                            var pin1Position = new Position(Convert.ToDouble(phm.Lat), Convert.ToDouble(phm.Lng));
+                            var pin1Position = new Position(phm.Lat, phm.Lng);
 
                             //create custom pin and add the pin object
                             var pin = new Pin
@@ -477,7 +471,7 @@ namespace TorbeRo.View
 
             }
 
-            if (Android.CrossConnectivity.Current.IsConnected)
+            if (CrossConnectivity.Current.IsConnected)
             {
                 var vl = busInfo.VideoLink;
                 var id = "";
@@ -596,8 +590,6 @@ namespace TorbeRo.View
             }
 
             /* end collect image or video */
-
-            return;
         }
 
         /// <summary>

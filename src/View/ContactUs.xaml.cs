@@ -29,11 +29,11 @@ namespace TorbeRo.View
 
         private void AddGestureRecognizers()
         {
-            lblPhoneY.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { PhoneCall(lblPhoneY.Text.ToString()); }) });
-            lblPhoneM.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { PhoneCall(lblPhoneM.Text.ToString()); }) });
+            lblPhoneY.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { PhoneCall(lblPhoneY.Text); }) });
+            lblPhoneM.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { PhoneCall(lblPhoneM.Text); }) });
             // The label text starts with a space; Uri parsing must accept it or the exception
             // escapes the command.
-            lblWS.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { Device.OpenUri(new Uri(lblWS.Text.ToString())); }) });          
+            lblWS.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { Device.OpenUri(new Uri(lblWS.Text)); }) });          
         }
                
 

@@ -60,8 +60,8 @@ namespace TorbeRo.View
             // is stored before popping back.
             if (e.SelectedItem != null)
             {
-                DivisionPopupModel.selectedDivisionID= ((MDivisions)(e.SelectedItem)).division_id.ToString();
-                DivisionPopupModel.selectedDivisionName= ((MDivisions)(e.SelectedItem)).Division.ToString();
+                DivisionPopupModel.selectedDivisionID= ((MDivisions)e.SelectedItem).division_id;
+                DivisionPopupModel.selectedDivisionName= ((MDivisions)e.SelectedItem).Division;
                 Navigation.PopAsync();
             }
         }

@@ -113,7 +113,6 @@ namespace TorbeRo.View
           var dialer = DependencyService.Get<IDialer>();
           if (dialer != null)
           {
-            var pf = ph.Split('(')[0];
             // Dials the number as given, with no digit stripping.
             await dialer.DialAsync(ph);
           }

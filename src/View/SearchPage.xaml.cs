@@ -58,10 +58,10 @@ namespace TorbeRo.View
             businessList.ItemAppearing += (sender, e) => {
                 if (isLoading || lstBusiness.Count == 0) return;
 
-                var altenor = (BusinessApiDTO)e.Item;
+                var item = (BusinessApiDTO)e.Item;
                 // This is a reference comparison, so only the exact last object in the collection
                 // counts as the end of the list.
-                if (altenor == lstBusiness[lstBusiness.Count - 1])
+                if (item == lstBusiness[lstBusiness.Count - 1])
                 {
                     LoadItems();
                 }
@@ -116,10 +116,10 @@ namespace TorbeRo.View
          }
         public void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
-            var image = ((Image)sender).BindingContext as BusinessApiDTO;
+            var business = ((Image)sender).BindingContext as BusinessApiDTO;
             // Only the first of a comma-separated phone list is dialled, with dashes removed; for
             // example "09-123, 09-456" dials "09123".
-            string phone = image.Phones.Split(',')[0].Trim();
+            string phone = business.Phones.Split(',')[0].Trim();
             phone = phone.Replace("-", "");
             Device.OpenUri(new Uri(String.Format("tel:{0}", phone)));
 
@@ -143,7 +143,7 @@ namespace TorbeRo.View
             {
                 if (website != null)
                 {
-                    strWeb = website[0].URL.Trim().ToString();
+                    strWeb = website[0].URL.Trim();
                     strWeb = strWeb.Replace("https://", "").Replace("http://", "");
                     strWeb = strWeb.Split(',')[0].Trim();
                 }
@@ -181,7 +181,7 @@ namespace TorbeRo.View
             {
                 if (fb != null)
                 {
-                    strSocial = fb[0].URL.Trim().ToString();
+                    strSocial = fb[0].URL.Trim();
                     strSocial = strSocial.Replace("https://", "").Replace("http://", "");
                     // This second replace removes a scheme fragment that has lost its slashes
                     // after the comma split.
@@ -218,22 +218,22 @@ namespace TorbeRo.View
                         // the last position in the list, while every position still gets a pin.
                         foreach (var p in gmap)
                         {
-                            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position((double)p.Lat, (double)p.Lng),
+                            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(p.Lat, p.Lng),
                                 Distance.FromMiles(2)));
 
-                            Position pin = new Position((double)p.Lat, (double)p.Lng);
-                            Pin md = new Pin
+                            Position position = new Position(p.Lat, p.Lng);
+                            Pin pin = new Pin
                             {
                                 Type = PinType.Place,
-                                Position = pin,
+                                Position = position,
                                 Label = p.Title,
                                 Address = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).Address,
                             };
-                            map.Pins.Add(md);
+                            map.Pins.Add(pin);
 
                         }
 
-                        var isDefaultLogoVisible = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).IsDefaultLogoVisible.ToString();
+                        var isDefaultLogoVisible = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).IsDefaultLogoVisible;
                         var bizName = ((TorbeRo.Model.BusinessApiDTO)img.BindingContext).Name;
                         var dmap = new Direction(map, isDefaultLogoVisible, bizName);
 

@@ -77,8 +77,8 @@ namespace TorbeRo.View
             {
                 // The choice goes back through static fields on TownshipPopupModel, read by the
                 // previous screen after PopAsync.
-                TownshipPopupModel.selectedTownshipID = (e.SelectedItem as Township).Township_ID.ToString();
-                TownshipPopupModel.selectedTownshipName = (e.SelectedItem as Township).Name.ToString();
+                TownshipPopupModel.selectedTownshipID = (e.SelectedItem as Township).Township_ID;
+                TownshipPopupModel.selectedTownshipName = (e.SelectedItem as Township).Name;
                 this.Navigation.PopAsync();
             }
         }
