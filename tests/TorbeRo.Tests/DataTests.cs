@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Jobs 1 (the version prompt), 11 (the ads sync), 12 (the local-first lookups) and 13 (the rates).
+    // The version prompt, the ads sync, the local-first lookups and the exchange rates.
     public class DataTests : PhoneTest
     {
         string Today => DateTime.Now.ToString("yyyy-MM-dd");

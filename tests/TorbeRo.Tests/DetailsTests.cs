@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Job 6: a business's details, from a row picked on a tile's list.
+    // A business's details, from a row picked on a tile's list.
     public class DetailsTests : PhoneTest
     {
         async Task<BussinessDetailsPage> OpenDetails(string tile, int rowCount, string name)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Job 7: the free-listing form opened from Home.
+    // The free-listing form opened from Home.
     public class FreeListingTests : PhoneTest
     {
         async Task<BusinessInfo> OpenForm()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Jobs 4 and 5: the Home tiles' lists, and the row buttons on both lists.
+    // The Home tiles' lists, and the row buttons on both lists.
     public class ListTests : PhoneTest
     {
         static string Name(ListView list, int row) => ((BusinessApiDTO)list.TemplatedItems[row].BindingContext).Name;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Jobs 8, 9 and 10: My Yangon, Emergency and Contact Us, opened from the menu.
+    // My Yangon, Emergency and Contact Us, opened from the menu.
     public class MenuPagesTests : PhoneTest
     {
         async Task<T> OpenFromMenu<T>(int entry) where T : Page

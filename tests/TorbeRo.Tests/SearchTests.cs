@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Job 3: Home's search, with the state, township and category picked on their lists.
+    // Home's search, with the state, township and category picked on their lists.
     public class SearchTests : PhoneTest
     {
         static object Row(ListView list, int row) => list.TemplatedItems[row].BindingContext;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TorbeRo.Tests
 {
-    // Jobs 1 and 2: the start and the menu.
+    // The start and the menu.
     public class StartTests : PhoneTest
     {
         [Fact]
